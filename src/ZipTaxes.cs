@@ -125,7 +125,7 @@ namespace prtxzip
 			if (strInputFolder.Length > 0)
 			{
 				//Get the full-path for the input folder
-				strInputPath = Path.GetFullPath(strInputFolder) + @"\" + Path.GetFileName(strInputPath);
+				strInputPath = Path.GetFullPath(strInputFolder) + Path.DirectorySeparatorChar + Path.GetFileName(strInputPath);
 				// The folder is made absolute and the file spec is appended unchanged, so
 				// wildcards survive to Directory.GetFiles.
 				return strInputPath;
@@ -136,7 +136,7 @@ namespace prtxzip
 				strInputFolder = Directory.GetCurrentDirectory();
 				// A bare spec such as "*.txt" has no folder part, so it is resolved against the
 				// current directory.
-				strInputPath = strInputFolder + @"\" + Path.GetFileName(strInputPath);
+				strInputPath = strInputFolder + Path.DirectorySeparatorChar + Path.GetFileName(strInputPath);
 				return strInputPath;
 			}
 		}
