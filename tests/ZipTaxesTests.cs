@@ -107,7 +107,7 @@ namespace prtxzip.Tests
 
 			string[][] arrRuns =
 			{
-				new string[] { "-a" },
+				new string[] { },
 				new string[] { "-a", strZip },
 				new string[] { strZip, Path.Combine(strMissing, "*.txt") },
 				new string[] { strZip, Path.Combine(strIn, "*.pdf") },
