@@ -17,8 +17,8 @@ namespace prtxzip
 			//Create a ZipTaxes object
 			ZipTaxes zip = new ZipTaxes();
 
-			// Any exception from parsing, file lookup or tsUtil ends up here. It prints only the
-			// message, followed by the usage text.
+			// Any exception from parsing, file lookup or tsUtil ends up here. It prints the
+			// message, followed by the usage text, and exits with code 1.
 			try
 			{
 				//Get the output zip file.
@@ -38,6 +38,8 @@ namespace prtxzip
 				//If something broke, display the error and display the help
 				Console.WriteLine(@"PRTXZIP encountered a failure: " + e.Message);
 				zip.DisplayHelp();
+				//Let calling scripts see the failure
+				Environment.ExitCode = 1;
 			}
 		}
 
@@ -106,9 +108,14 @@ namespace prtxzip
 			//Validate that the path given is valid
 			string strInputFolder = "";
 			// "C:\In\*.txt" splits into the folder "C:\In" and the spec "*.txt". A trailing
-			// backslash leaves an empty spec, which later means every file in the folder.
+			// backslash, or a bare folder such as "C:\In", leaves an empty spec, which later
+			// means every file in the folder.
 			if(strInputPath.Length > 0)
 			{
+				//A folder given without a trailing separator means every file in it
+				if (Directory.Exists(strInputPath))
+					strInputPath = strInputPath + Path.DirectorySeparatorChar;
+
 				//Make sure the folder exists and we can get the folder
 				strInputFolder = Path.GetDirectoryName(strInputPath);
 				
@@ -199,14 +206,19 @@ namespace prtxzip
 			//Create the archive
 			zip.New(strArchivePath);
 			
-			//Let tsUtil do some validation
-			zip.PreValidateAdd(objInputFiles);
+			try
+			{
+				//Let tsUtil do some validation
+				zip.PreValidateAdd(objInputFiles);
 
-			//Add all the files to the archive
-			zip.Add(objInputFiles);
-
-			//Close the archive so other people may use it
-			zip.Close();
+				//Add all the files to the archive
+				zip.Add(objInputFiles);
+			}
+			finally
+			{
+				//Close the archive so other people may use it, even when tsUtil fails
+				zip.Close();
+			}
 		}
 
 		private void DisplayHelp()

@@ -70,15 +70,20 @@ namespace prtxzip.Tests
 		}
 
 		[Fact]
-		public void TrailingSeparatorZipsEveryFileAndReplacesOldArchive()
+		public void FolderOrTrailingSeparatorZipsEveryFileAndReplacesOldArchive()
 		{
 			string strZip = Path.Combine(strRoot, "taxes.zip");
-			File.WriteAllText(strZip, "older archive");
 
-			string strPrinted = Run(strZip, strIn + Path.DirectorySeparatorChar);
+			//The folder as the usage text names it, and with a trailing separator
+			foreach (string strInput in new[] { strIn, strIn + Path.DirectorySeparatorChar })
+			{
+				File.WriteAllText(strZip, "older archive");
 
-			Assert.StartsWith("Files were successfully archived to ", strPrinted);
-			Assert.Equal(new[] { "a.txt:alpha", "b.txt:beta", "c.csv:gamma" }, Entries(strZip));
+				string strPrinted = Run(strZip, strInput);
+
+				Assert.StartsWith("Files were successfully archived to ", strPrinted);
+				Assert.Equal(new[] { "a.txt:alpha", "b.txt:beta", "c.csv:gamma" }, Entries(strZip));
+			}
 		}
 
 		[Fact]
